@@ -551,7 +551,9 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                 {
                     return returnValue;
                 }
-                return returnValue.Substring(0, maxlength);
+                // A cut inside a doubled quote drops its lone first half, so the result stays escaped.
+                string cut = returnValue.Substring(0, maxlength);
+                return (cut.Length - cut.TrimEnd('\'').Length) % 2 == 0 ? cut : cut.Substring(0, maxlength - 1);
             }
             return null;
         }

@@ -106,7 +106,7 @@ namespace DataReading.Tests
         public void EscapesTextForSql()
         {
             Assert.Equal("Bob O''Neil", DataReading.EscapeSQLValue("Bob O'Neil"));
-            Assert.Equal("Bob O'", DataReading.EscapeSQLValue("Bob O'Neil", 6));
+            Assert.Equal("Bob O", DataReading.EscapeSQLValue("Bob O'Neil", 6));
         }
 
         [Fact]
