@@ -378,7 +378,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
         private static decimal ReadDecimalData(object value)
         {
             // Only decimal and int are converted. Null and every other type give zero.
-            decimal returnValue = new Decimal(0);
+            decimal returnValue = decimal.Zero;
             if (value != null)
             {
                 if (value is decimal)
